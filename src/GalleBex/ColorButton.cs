@@ -86,6 +86,13 @@ namespace GalleBex
 
 	public class AvailableColors
 	{
+		// The values below carry no alpha byte: every colour is made opaque.
+		static AvailableColors()
+		{
+			for (int i = 0; i < m_lColor.Length; i++)
+				m_lColor[i] = Color.FromArgb(255, m_lColor[i]);
+		}
+
 		public static Color[] m_lColor = new Color[]
 			{
 				Color.FromArgb(16744576),
@@ -176,8 +183,6 @@ namespace GalleBex
 		{
 			m_ColorPalette = new ColorPalette(hires);
 
-			m_bmp = new Bitmap(this.Width, this.Height);
-			m_graphics = Graphics.FromImage(m_bmp);
 			m_penFrame = new Pen(SystemColors.WindowFrame);
 
 			m_ColorPalette.CloseUp		+= new EventHandler(this.OnColorPickerCloseUp);
@@ -198,7 +203,12 @@ namespace GalleBex
 	
 		protected override void OnPaint(PaintEventArgs e)
 		{
-			// dessine le controle
+			// dessine le controle, dans un bitmap de la taille du bouton
+			if (m_bmp == null || m_bmp.Size != this.Size)
+			{
+				m_bmp = new Bitmap(this.Width, this.Height);
+				m_graphics = Graphics.FromImage(m_bmp);
+			}
 			m_graphics.Clear(this.BackColor);
 
 			m_graphics.DrawRectangle(m_penFrame, 0, 0, this.Width - 1, this.Height - 1);

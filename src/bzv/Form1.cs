@@ -975,7 +975,7 @@ namespace bzv
 			if(panelNav.ListView() == true)
 				return;
 				
-			e.Graphics.DrawImage(panelNav.MapBitmap, e.ClipRectangle.Width, e.ClipRectangle.Height);	// treemap
+			e.Graphics.DrawImage(panelNav.MapBitmap, 0, 0);	// treemap
 			
 			if(menuDisplayed == true) {
 				Item iem = (Item)alm[al_selected_item];

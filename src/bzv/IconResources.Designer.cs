@@ -23,7 +23,7 @@ namespace bzv
 			{
 				if (object.ReferenceEquals(resourceMan, null))
 				{
-					ResourceManager manager = new ResourceManager("bzv.bzv", typeof(IconResources).Assembly);
+					ResourceManager manager = new ResourceManager("bzv.IconResources", typeof(IconResources).Assembly);
 					resourceMan = manager;
 				}
 				return resourceMan;

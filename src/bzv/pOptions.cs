@@ -138,7 +138,6 @@ namespace bzv
             // The tab control is made one scaled pixel taller than the panel, so its lower edge
             // falls just outside the visible area.
             tcOptions.Size      = new Size( Width, Height+hires);
-            tcOptions.SelectedIndexChanged += new EventHandler(tcOptions_SelectedIndexChanged);
 
             tpGeneral          = new TabPage();
             tpGeneral.Parent    =tcOptions;
@@ -368,6 +367,7 @@ namespace bzv
 
             tbBrightness       = new TrackBar();
             tbBrightness.Parent = tpMap;
+            tbBrightness.AutoSize = false;
             tbBrightness.Location = new Point( 8*10*hires+80*hires,60*hires);
             tbBrightness.Maximum = 100;
             tbBrightness.Size   = new Size( 10*hires*8, 12*hires*2);
@@ -386,6 +386,7 @@ namespace bzv
 
             tbAmbiance         = new TrackBar();
             tbAmbiance.Parent  = tpMap;
+            tbAmbiance.AutoSize = false;
             tbAmbiance.Location= new Point( 8*10*hires+80*hires,84*hires);
             tbAmbiance.Maximum = 100;
             tbAmbiance.Size    = new Size(10*hires*8,12*hires*2);
@@ -402,6 +403,7 @@ namespace bzv
 
             tbFocus            = new TrackBar();
             tbFocus.Parent     = tpMap;
+            tbFocus.AutoSize = false;
             tbFocus.Location   = new Point( 8*10*hires+80*hires,108*hires);
             tbFocus.Maximum    = 100;
             tbFocus.Size       = new Size(10*hires*8,12*hires*2);
@@ -418,6 +420,7 @@ namespace bzv
 
             tbHeight           = new TrackBar();
             tbHeight.Parent    = tpMap;
+            tbHeight.AutoSize = false;
             tbHeight.Location  = new Point( 8*10*hires+80*hires,132*hires);
             tbHeight.Maximum   = 100;
             tbHeight.Size      = new Size(10*hires*8,12*hires*2);
@@ -482,6 +485,9 @@ namespace bzv
             // it must exist before the first recompute, which does nothing while it is null.
             bm                 = new Bitmap(pbPreview.Width, pbPreview.Height);
             SkipDrawTreeMap    = false;
+            // Wired last: adding the first tab page raises the event, and its handler needs the colour
+            // buttons and the treemap.
+            tcOptions.SelectedIndexChanged += new EventHandler(tcOptions_SelectedIndexChanged);
        }
 
         private void llWeb_Click(object sender, EventArgs e)
