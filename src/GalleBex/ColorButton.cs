@@ -203,7 +203,7 @@ namespace GalleBex
 	
 		protected override void OnPaint(PaintEventArgs e)
 		{
-			// dessine le controle, dans un bitmap de la taille du bouton
+			// dessine le controle
 			if (m_bmp == null || m_bmp.Size != this.Size)
 			{
 				m_bmp = new Bitmap(this.Width, this.Height);
