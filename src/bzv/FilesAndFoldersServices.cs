@@ -22,10 +22,6 @@ namespace bzv
 		internal const uint FILE_ATTRIBUTE_TEMPORARY = 0x100;
 		const uint INVALID_FILE_ATTRIBUTES = 0xFFFFFFFF;
 
-		public FilesAndFoldersServices()
-		{
-		}
-
 		/// <summary>
 		/// The folders directly under "\" that are storage cards.
 		/// </summary>
