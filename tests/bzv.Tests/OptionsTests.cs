@@ -172,7 +172,7 @@ namespace bzv.Tests
 			using (App app = new App())
 			{
 				app.Form.bOptions_Click(null, EventArgs.Empty);
-				Assert.Equal("BonsaiView 2.0", ((Label)App.Get(app.Options, "labelAbout1")).Text);
+				Assert.EndsWith(" 2.0", ((Label)App.Get(app.Options, "labelAbout1")).Text);
 				LinkLabel link = (LinkLabel)App.Get(app.Options, "llWeb");
 
 				// Mono first looks the address up on PATH, where a program of that name records

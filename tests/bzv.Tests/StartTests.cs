@@ -46,7 +46,7 @@ namespace bzv.Tests
 				app.Options.bColorOther.Value = 12;
 				app.CloseWindow();
 
-				Settings next = new Settings("BonsaiView");
+				Settings next = new Settings(app.Form.Text);		// the name Form1 keeps them under
 				Assert.Equal("KBytes", next.Unit());
 				Assert.Equal(3, next.GetDepth());
 				Assert.Equal(12, next.ColorOther());
