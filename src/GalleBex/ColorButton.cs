@@ -19,6 +19,10 @@ namespace GalleBex
 			double g = (double)color.G / (double)255;
 			double b = (double)color.B / (double)255;
 
+			// black has no hue to keep: it is brightened as a grey
+			if (r + g + b == 0)
+				r = g = b = 1;
+
 			double factor = (double)3 * brightness / (r + g + b);
 				
 			r *= factor; g *= factor; b *= factor;

@@ -138,6 +138,7 @@ namespace GalleBex
 			{
 				this.m_captureMouse = false;
 				this.BackColor	= backColor;
+				m_penBack.Color	= backColor;
 				this.ForeColor	= foreColor;
 				this_Left = x;
 				this_Top = y;

@@ -109,12 +109,24 @@ namespace bzv.Tests
 				Assert.False(multimedia.PaletteVisible);
 				Assert.Equal(11, app.Settings.ColorMultimedia());
 				Assert.Equal(Color.FromArgb(255, 0, 255, 255), AvailableColors.m_lColor[11]);
+
+				// black, the first of the last row, for other files: the map draws it grey
+				ColorButton other = app.Options.bColorOther;
+				App.Call(other, "OnMouseDown", press);
+				palette = (Control)App.Get(other, "m_ColorPalette");
+				cell = new MouseEventArgs(MouseButtons.Left, 1, 4 + 2, 32 + 5 * 20 + 2, 0);
+				App.Call(palette, "OnMouseDown", cell);
+				App.Call(palette, "OnMouseUp", cell);
+				Assert.Equal(35, app.Settings.ColorOther());
 				app.CloseWindow();
 
 				int x = 0, y = 0, w = 0, h = 0;
 				app.OnMap("video.avi").GetRectangle(ref x, ref y, ref w, ref h);
 				Color c = app.Nav.MapBitmap.GetPixel(x + w / 2, y + h / 2);
 				Assert.True(c.G > c.R && Math.Abs(c.G - c.B) <= 1, c.ToString());
+				app.OnMap(".hidden").GetRectangle(ref x, ref y, ref w, ref h);
+				c = app.Nav.MapBitmap.GetPixel(x + w / 2, y + h / 2);
+				Assert.True(c.R > 0 && c.R == c.G && c.G == c.B, c.ToString());
 			}
 		}
 
