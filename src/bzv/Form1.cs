@@ -986,7 +986,8 @@ namespace bzv
 				iem.GetRectangle(ref X, ref Y, ref deltaX, ref deltaY);
 				// A rectangle with negative values is not outlined, but the menu is still drawn.
 				if( X >= 0 && Y >= 0 && deltaX >= 0 && deltaY >= 0 ) {
-					e.Graphics.DrawRectangle(new Pen(GalleBex.AvailableColors.m_lColor[settings.ColorSelected()]), new Rectangle(X, Y, deltaX, deltaY));
+					using(Pen pSelected = new Pen(GalleBex.AvailableColors.m_lColor[settings.ColorSelected()]))
+						e.Graphics.DrawRectangle(pSelected, new Rectangle(X, Y, deltaX, deltaY));
 				}
 				e.Graphics.FillRectangle(sbWhite, menuX, menuY, menuDeltaX, menuDeltaY);
 				e.Graphics.DrawRectangle(pBlack, menuX, menuY, menuDeltaX, menuDeltaY);

@@ -18,11 +18,11 @@ namespace bzv
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			Graphics g = e.Graphics;
-			g.DrawRectangle(new Pen(Color.Black),
+			using (Pen pen = new Pen(Color.Black)) g.DrawRectangle(pen,
 				new Rectangle(0, 0, Width - 1, Height - 1)
 				);
 
-			g.DrawRectangle(new Pen(Color.Gray),
+			using (Pen pen = new Pen(Color.Gray)) g.DrawRectangle(pen,
 				new Rectangle(1, 1, Width - 3, Height - 3)
 				);
 
@@ -40,8 +40,8 @@ namespace bzv
 			if (restHeight < 0)
 				restHeight = 0;
 
-			g.FillRectangle(
-				new SolidBrush(Color.Red), 
+			using (SolidBrush brush = new SolidBrush(Color.Red)) g.FillRectangle(
+				brush, 
 				new Rectangle(
 				2, 
 				2, 
@@ -51,8 +51,8 @@ namespace bzv
 				);
 
 
-			g.FillRectangle(
-				new SolidBrush(Color.Green), 
+			using (SolidBrush brush = new SolidBrush(Color.Green)) g.FillRectangle(
+				brush, 
 				new Rectangle(
 				2, 
 				2 + statHeight, 

@@ -39,7 +39,8 @@ namespace bzv
 			} 
 			else if(_imageDisabled == null)
 			{
-				e.Graphics.DrawRectangle (new Pen (Color.Gray), new Rectangle (_X, _Y, _image.Width, _image.Height));
+				using (Pen pen = new Pen (Color.Gray))
+					e.Graphics.DrawRectangle (pen, new Rectangle (_X, _Y, _image.Width, _image.Height));
 			}
 			else 
 			{
@@ -73,6 +74,7 @@ namespace bzv
 		/// </summary>
 		protected override void OnEnabledChanged(EventArgs e)
 		{
+			base.OnEnabledChanged(e);
 			Invalidate ();
 		}
 

@@ -240,16 +240,14 @@ namespace bzv
     public void SetTBCurrentDir(CFolder root, Item itm)
     {
       string root_name = root.FullName;
+      if (!root_name.EndsWith("\\")) root_name = root_name + @"\";
       string itm_name = itm.FullName;
       if (itm_name.StartsWith(root_name))
       {
-        if (!root_name.EndsWith("\\")) root_name = root_name + @"\";
         // The length is taken after the trailing backslash is added, so the substring starts just
         // past it: root "\A", item "\A\b" gives "\A\.\b".
         int root_length = root_name.Length;
         root_name = root_name + @".\";
-        // If the item's name is exactly the root without a trailing backslash, root_length is past
-        // the end and Substring throws.
         root_name = root_name + itm_name.Substring(root_length);
         tbCurrentDir.Text = root_name;
       }

@@ -1066,6 +1066,7 @@ namespace bzv
             // The marker is a circle 4 scaled pixels across, centred on the point that matches the
             // light position.
             e.Graphics.DrawEllipse(p,x-2*hires,y-2*hires,4*hires,4*hires);
+            p.Dispose();
 
             // The marker's top-left corner is remembered so the mouse handlers can invalidate its
             // old place when the light moves.

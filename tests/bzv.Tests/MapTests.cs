@@ -82,6 +82,16 @@ namespace bzv.Tests
 				app.TapMap((int)App.Get(app.Form, "menuX") + 1, (int)App.Get(app.Form, "menuY") + 1);
 				Assert.False((bool)App.Get(app.Form, "menuDisplayed"));
 				Assert.False(app.Nav.bMapHide.Enabled);
+
+				// the map of an empty folder is the folder itself, shown by its full name
+				app.Form.bMapList_Click(null, EventArgs.Empty);
+				App.Call(app.Form, "miUp_Click", null, EventArgs.Empty);
+				app.Tap("empty");
+				app.Form.bListMap_Click(null, EventArgs.Empty);
+				app.TapMap(10, 10);
+				using (Graphics g = Graphics.FromImage(new Bitmap(100, 100)))
+					app.Form.pbMap_Paint(null, new PaintEventArgs(g, new Rectangle(0, 0, 100, 100)));
+				Assert.EndsWith("\\card\\empty", app.Nav.tbCurrentDir.Text);
 			}
 		}
 

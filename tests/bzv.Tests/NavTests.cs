@@ -60,9 +60,12 @@ namespace bzv.Tests
 				Assert.EndsWith("\\card\\docs\\.", app.Nav.tbCurrentDir.Text);
 				Assert.True(((MenuItem)App.Get(app.Form, "miUp")).Enabled);
 
+				bool told = false;
+				app.Nav.bListInfo.EnabledChanged += delegate { told = true; };
 				app.Tap("report.txt");
 				Assert.EndsWith("\\card\\docs\\.\\report.txt", app.Nav.tbCurrentDir.Text);
 				Assert.True(app.Nav.bListInfo.Enabled);
+				Assert.True(told);
 				Assert.True(app.Nav.bListDelete.Enabled);
 
 				App.Call(app.Form, "miUp_Click", null, EventArgs.Empty);
