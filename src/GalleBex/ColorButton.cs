@@ -15,15 +15,15 @@ namespace GalleBex
 		public static Color MakeBright(Color color, double brightness)
 		{
 			// normalizes the color
-			double r = (double)color.R / (double)255;
-			double g = (double)color.G / (double)255;
-			double b = (double)color.B / (double)255;
+			double r = color.R / 255.0;
+			double g = color.G / 255.0;
+			double b = color.B / 255.0;
 
 			// black has no hue to keep: it is brightened as a grey
 			if (r + g + b == 0)
 				r = g = b = 1;
 
-			double factor = (double)3 * brightness / (r + g + b);
+			double factor = 3 * brightness / (r + g + b);
 				
 			r *= factor; g *= factor; b *= factor;
 			int red = (int)(r * 255); 
@@ -38,24 +38,24 @@ namespace GalleBex
 		{
 			if (red > 255) 
 			{ 
-				DF(ref red, ref green, ref blue); 
+				DistributeExcess(ref red, ref green, ref blue); 
 				return;
 			}
 			
 			if (green > 255) 
 			{ 
-				DF(ref green, ref red, ref blue); 
+				DistributeExcess(ref green, ref red, ref blue); 
 				return;
 			}
 
 			if (blue > 255) 
 			{ 
-				DF(ref blue, ref red, ref green); 
+				DistributeExcess(ref blue, ref red, ref green); 
 				return;
 			}
 		}
 
-		private static void DF(ref int first, ref int second, ref int third)
+		private static void DistributeExcess(ref int first, ref int second, ref int third)
 		{
 			int diff = (first - 255) / 2;
 			first = 255;
@@ -150,13 +150,13 @@ namespace GalleBex
 	public class AvailableBrushes
 	{
 		private static int new_done = 0;
-		private static SolidBrush[] m_lBrush = new SolidBrush[42];
+		private static SolidBrush[] m_lBrush = new SolidBrush[AvailableColors.m_lColor.Length];
 
 		public static SolidBrush GetSolidBrush(int index)
 		{
 			if (new_done == 0)
 			{
-				for (int icol = 0; icol < 42; icol ++)
+				for (int icol = 0; icol < m_lBrush.Length; icol ++)
 				{
 					m_lBrush[icol] = new SolidBrush(GalleBex.AvailableColors.m_lColor[icol]);
 				}

@@ -98,13 +98,13 @@ namespace GalleBex
 			this.Visible = false;
 			this.Location = new Point(0, 0);
 			this.hires = hires;
-			this.Size = new Size(144 * hires, 152 * hires);
+			this.Size = new Size(Const.ControlWidth * hires, Const.ControlHeight * hires);
 
-			this_Width = 144 * hires;
-			this_Height = 152 * hires;
+			this_Width = Const.ControlWidth * hires;
+			this_Height = Const.ControlHeight * hires;
 
 			// graphics
-			m_bmp = new Bitmap(144 * hires, 152 * hires);
+			m_bmp = new Bitmap(Const.ControlWidth * hires, Const.ControlHeight * hires);
 			m_graphics = Graphics.FromImage(m_bmp);
 			m_penFrame = new Pen(SystemColors.WindowFrame);
 			m_penHoverBox = new Pen(SystemColors.GrayText);
@@ -117,7 +117,7 @@ namespace GalleBex
 
 			// setion du titre
 			m_brushCaptionText = new SolidBrush(SystemColors.ActiveCaptionText);
-			m_fontCaption = new Font("Arial", (float)9, FontStyle.Bold);
+			m_fontCaption = new Font(Const.FontName, Const.FontSize, FontStyle.Bold);
 
 			// objet
 			m_brushBack	= new SolidBrush(this.BackColor);
@@ -125,9 +125,9 @@ namespace GalleBex
 
 			// fermeture
 			int delta = 6 * hires;
-			int w	= 28 * hires - delta - delta;
+			int w	= Const.TitreHeight * hires - delta - delta;
 			m_rcCloseButton = new Rectangle(
-				144 * hires - 28 * hires + delta,
+				Const.ControlWidth * hires - Const.TitreHeight * hires + delta,
 				delta,
 				w, w);
 		}
@@ -162,7 +162,7 @@ namespace GalleBex
 			DrawTitre(m_graphics);
 			DrawColors(m_graphics);
 			DrawCurSelection(m_graphics);
-			m_graphics.DrawRectangle(m_penFrame, 0, 0, 144 * hires - 1, 152 * hires - 1);
+			m_graphics.DrawRectangle(m_penFrame, 0, 0, Const.ControlWidth * hires - 1, Const.ControlHeight * hires - 1);
 
 			e.Graphics.DrawImage(m_bmp, 0, 0);
 		}
@@ -175,12 +175,12 @@ namespace GalleBex
 
 		private void DrawTitre(Graphics g)
 		{
-			g.FillRectangle(m_brushTitreBack, 0, 0, 144 * hires, 28 * hires);
+			g.FillRectangle(m_brushTitreBack, 0, 0, Const.ControlWidth * hires, Const.TitreHeight * hires);
 
 			Size sz = g.MeasureString(Const.Titre, m_fontCaption).ToSize();
 
 			int xo = 10 * hires;
-			int yo = (28 * hires - sz.Height) / 2;
+			int yo = (Const.TitreHeight * hires - sz.Height) / 2;
 			g.DrawString(
 				Const.Titre,
 				m_fontCaption,
@@ -191,10 +191,10 @@ namespace GalleBex
 			g.FillEllipse(m_brushTitreFront, m_rcCloseButton);
 
 			// dessin de la croix
-			int x1 = 144 * hires - 28 * hires + delta + 4 * hires;
-			int x2 = 144 * hires - delta - 4 * hires;
+			int x1 = Const.ControlWidth * hires - Const.TitreHeight * hires + delta + 4 * hires;
+			int x2 = Const.ControlWidth * hires - delta - 4 * hires;
 			int y1 = delta + 4 * hires;
-			int y2 = 28 * hires - delta - 4 * hires;
+			int y2 = Const.TitreHeight * hires - delta - 4 * hires;
 			g.DrawLine(m_penCroix, x1, y1, x2, y2); // anti-slash
 			g.DrawLine(m_penCroix, x1, y2, x2, y1); // slash
 		}
@@ -258,12 +258,10 @@ namespace GalleBex
 
 		private void DrawHoverSelection(Graphics g, int index, bool draw)
 		{
-			int c = index;
-				
-			if (c < 0 || c >= AvailableColors.m_lColor.Length)
+			if (index < 0 || index >= AvailableColors.m_lColor.Length)
 				return;
 
-			Point pt = GetColorCellPosition(c);
+			Point pt = GetColorCellPosition(index);
 
 			g.DrawRectangle(
 				((draw == true) ? m_penHoverBox : m_penBack),
@@ -350,8 +348,8 @@ namespace GalleBex
 		private Point GetColorCellPosition(int index)
 		{
 			return new Point(
-				Const.x_palette*hires + ((int)(index % Const.nbcol_palette)) * Const.dx_palette*hires,
-				Const.y_palette*hires + ((int)(index / Const.nbcol_palette)) * Const.dy_palette*hires);
+				Const.x_palette*hires + (index % Const.nbcol_palette) * Const.dx_palette*hires,
+				Const.y_palette*hires + (index / Const.nbcol_palette) * Const.dy_palette*hires);
 		}
 
 		private void UpdateCurColor(int index_c)

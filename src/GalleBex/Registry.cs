@@ -128,7 +128,7 @@ namespace GalleBex
 
 		public static void WriteInt(uint k, string n, int v)
 		{
-			byte[] cs = BitConverter.GetBytes(Convert.ToInt32(v));
+			byte[] cs = BitConverter.GetBytes(v);
 			Int32 d = cs.Length;
 			RegSetValueEx(k, n, 0, RegistryValueKind.DWord, cs, d);
 		}
