@@ -17,23 +17,23 @@ namespace bzv
             switch (settings.Unit())
             {
                 case "Auto":
-                    if (size < (ulong)1024)
+                    if (size < 1024)
                         return size.ToString();
                     else
                     {
-                        double sd = (double)size / ((double)1024);
-                        if (sd < (double)1024)
+                        double sd = (double)size / 1024;
+                        if (sd < 1024)
                         {
                             return sd.ToString("f1") + " KB";
                         }
                         else
                         {
-                            sd = sd / (double)1024;
-                            if (sd < (double)1024)
+                            sd = sd / 1024;
+                            if (sd < 1024)
                                 return sd.ToString("f2") + " MB";
                             else
                             {
-                                double sdd = sd / (double)1024;
+                                double sdd = sd / 1024;
                                 return sdd.ToString("f2") + " GB";
                             }
                         }
@@ -44,14 +44,14 @@ namespace bzv
 
                 case "KBytes":
                     {
-                        double sd = (double)size / (double)1024;
+                        double sd = (double)size / 1024;
                         return sd.ToString("f1") + " KB";
                     }
 
                 case "MBytes":
                     {
-                        double sd = (double)size / (double)1024;
-                        sd = sd / (double)1024;
+                        double sd = (double)size / 1024;
+                        sd = sd / 1024;
                         return sd.ToString("f2") + " MB";
                     }
 

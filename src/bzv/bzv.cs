@@ -232,7 +232,7 @@ namespace bzv
 				}
 				else
 				{
-					Brightness = (double)((double)i / 100.0);
+					Brightness = i / 100.0;
 				}
 
 				b_Brightness = true;
@@ -266,7 +266,7 @@ namespace bzv
 		/// </summary>
 		public void SetBrightnessPercent(int v)
 		{
-			SetBrightness((double)((double)v / 100.0));
+			SetBrightness(v / 100.0);
 		}
 
 		public bool IsDefaultBrightness()
@@ -303,7 +303,7 @@ namespace bzv
 				}
 				else
 				{
-					AmbientLight = (double)((double)i / 100.0);
+					AmbientLight = i / 100.0;
 				}
 
 				b_AmbientLight = true;
@@ -327,7 +327,7 @@ namespace bzv
 
 		public void SetAmbientLightPercent(int v)
 		{
-			SetAmbientLight((double)((double)v / 100.0));
+			SetAmbientLight(v / 100.0);
 		}
 
 		public bool IsDefaultAmbientLight()
@@ -363,7 +363,7 @@ namespace bzv
 				}
 				else
 				{
-					Focus = (double)((double)i / 100.0);
+					Focus = i / 100.0;
 				}
 
 				b_Focus = true;
@@ -387,7 +387,7 @@ namespace bzv
 
 		public void SetFocusPercent(int v)
 		{
-			SetFocus((double)((double)v / 100.0));
+			SetFocus(v / 100.0);
 		}
 
 		public bool IsDefaultFocus()
@@ -395,7 +395,7 @@ namespace bzv
 			return (GetFocus() == d_Focus);
 		}
 
-		public void ReSetFocus()
+		public void ResetFocus()
 		{
 			SetFocus(d_Focus);
 		}
@@ -424,7 +424,7 @@ namespace bzv
 				}
 				else
 				{
-					LightSourceX = (double)((double)i / 100.0);
+					LightSourceX = i / 100.0;
 				}
 
 				// X and Y are cached under one flag, so both are always read together.
@@ -444,7 +444,7 @@ namespace bzv
 				}
 				else
 				{
-					LightSourceY = (double)((double)i / 100.0);
+					LightSourceY = i / 100.0;
 				}
 
 				b_LightSource = true;
@@ -506,7 +506,7 @@ namespace bzv
 				}
 				else
 				{
-					Height = (double)((double)i / 100.0);
+					Height = i / 100.0;
 				}
 
 				b_Height = true;
@@ -530,7 +530,7 @@ namespace bzv
 
 		public void SetHeightPercent(int v)
 		{
-			SetHeight((double)((double)v / 100.0));
+			SetHeight(v / 100.0);
 		}
 
 		public bool IsDefaultHeight()

@@ -942,7 +942,7 @@ namespace bzv
 
             settings.ResetBrightness();
             settings.ResetAmbientLight();
-            settings.ReSetFocus();
+            settings.ResetFocus();
             settings.ResetLightSource();
             settings.ResetHeight();
 
