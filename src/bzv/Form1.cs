@@ -27,7 +27,7 @@ namespace bzv
 		public Font Font_825F_Regular;
 		public Font Font_9F_Regular;
 		public Font Font_9F_Bold;
-		public Font Font_975F_Regular;
+		public Font Font_1125F_Regular;
 		public Font Font_18F_Bold;
 		public Size Size_12_12;
 		public Size Size_16_16;
@@ -128,7 +128,7 @@ namespace bzv
 			Font_7F_Regular      = new Font( "Microsoft Sans Serif", 7.0F, FontStyle.Regular);
 			Font_825F_Regular    = new Font( "Microsoft Sans Serif", 8.25F, FontStyle.Regular);
 			Font_9F_Regular      = new Font( "Microsoft Sans Serif", 9.0F, FontStyle.Regular);
-			Font_975F_Regular    = new Font( "Microsoft Sans Serif", 11.25F, FontStyle.Regular);
+			Font_1125F_Regular   = new Font( "Microsoft Sans Serif", 11.25F, FontStyle.Regular);
 			Font_9F_Bold         = new Font( "Century Gothic", 9.0F, FontStyle.Bold);
 			Font_18F_Bold        = new Font( "Century Gothic", 18.0F, FontStyle.Bold );
 			Size_12_12			 = new System.Drawing.Size( 12 * hires, 12 * hires );
@@ -218,8 +218,7 @@ namespace bzv
 		{
 			
 			// miUp is disabled when _current is the root, so a parent exists here.
-			CFolder parent = (CFolder)_current.Parent;
-			_current = parent;
+			_current = (CFolder)_current.Parent;
 			old_menu = false;
 			menuDisplayed = false;
 			rebuildListView = true;
@@ -437,8 +436,8 @@ namespace bzv
 			DialogResult R;
 			
 			CFile f = (CFile)all[al_selected_item];
-			// 0x0001 is the read-only bit of FileAttributes. Such files get a stronger warning.
-			if(((int)f._fi.Attributes & 0x0001) > 0) {
+			// Read-only files get a stronger warning.
+			if(((int)f._fi.Attributes & (int)FileAttributes.ReadOnly) > 0) {
 				R = MessageBox.Show("Are you sure you want to delete READ-ONLY file '"+f.ShortName+"' ?", "Delete File",
 				                     MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
 			} else {
@@ -551,7 +550,7 @@ namespace bzv
 			// Deletion acts on the real file behind the proxy. pf gives only the rectangle to
 			// blank on the map.
 			CFile f = pf.GetOf();
-			if(((int)f._fi.Attributes & 0x0001) > 0) {
+			if(((int)f._fi.Attributes & (int)FileAttributes.ReadOnly) > 0) {
 				R = MessageBox.Show("Are you sure you want to delete READ-ONLY file '"+f.ShortName+"' ?", "Delete File",
 				                     MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
 			} else {

@@ -208,7 +208,7 @@ namespace bzv
           il.ImageSize = parent.Size_16_16;
           break;
         case "Large":
-          this.lvDirContent.Font = parent.Font_975F_Regular;
+          this.lvDirContent.Font = parent.Font_1125F_Regular;
           il.Images.Clear();
           il.Images.Add((Image)(resources.GetObject("dossier16")));
           il.Images.Add((Image)(resources.GetObject("fichier16")));

@@ -35,7 +35,7 @@ namespace bzv.Tests
 
 				Assert.True(app.Nav.Visible);
 				Assert.Equal("60000", app.Nav.lvDirContent.Items[0].SubItems[1].Text);
-				Assert.Same(app.Form.Font_975F_Regular, app.Nav.lvDirContent.Font);
+				Assert.Same(app.Form.Font_1125F_Regular, app.Nav.lvDirContent.Font);
 				Assert.DoesNotContain("Free space", app.Names());
 
 				app.Form.bListMap_Click(null, EventArgs.Empty);
