@@ -319,10 +319,10 @@ namespace bzv
             pbPreview.Parent   = tpMap;
             pbPreview.Location = new Point(8*hires, 8*hires);
             pbPreview.Size     = new Size( 10*8*hires,15*8*hires);
-            pbPreview.Paint   += new PaintEventHandler(panel1_Paint);
-            pbPreview.MouseMove += new MouseEventHandler(panel1_MouseMove);
-            pbPreview.MouseUp   += new MouseEventHandler(panel1_MouseUp);
-            pbPreview.MouseDown += new MouseEventHandler(panel1_MouseDown);
+            pbPreview.Paint   += new PaintEventHandler(pbPreview_Paint);
+            pbPreview.MouseMove += new MouseEventHandler(pbPreview_MouseMove);
+            pbPreview.MouseUp   += new MouseEventHandler(pbPreview_MouseUp);
+            pbPreview.MouseDown += new MouseEventHandler(pbPreview_MouseDown);
             // The first paint of the preview must build the map image, so the recompute flag
             // starts set.
             TreeMapViewToBeRecomputed = true;
@@ -967,7 +967,7 @@ namespace bzv
         // but the light uses a width and a height
         //    on 0..8 ± 4
         //
-        private void panel1_MouseDown(object sender, MouseEventArgs e)
+        private void pbPreview_MouseDown(object sender, MouseEventArgs e)
         {
             // Capture starts on button down. Move only tracks the light while it is set, and up
             // always clears it.
@@ -997,7 +997,7 @@ namespace bzv
             pbPreview.Invalidate( new Rectangle( x-2*hires, y-2*hires, 5*hires,5*hires));
         }
 
-        private void panel1_MouseMove(object sender, MouseEventArgs e)
+        private void pbPreview_MouseMove(object sender, MouseEventArgs e)
         {
             if ( captureMouse)
             {
@@ -1021,7 +1021,7 @@ namespace bzv
         //
         // 10*8 , 15*8
         //
-        private void panel1_MouseUp(object sender, MouseEventArgs e)
+        private void pbPreview_MouseUp(object sender, MouseEventArgs e)
         {
             if ( captureMouse)
             {
@@ -1050,7 +1050,7 @@ namespace bzv
         #endregion
 
         #region Panel paint / Map Preview
-        private void panel1_Paint(object sender, PaintEventArgs e)
+        private void pbPreview_Paint(object sender, PaintEventArgs e)
         {
             // A pending recompute, such as the first paint or a folder or file colour change, is
             // done lazily here, just before the marker is drawn.

@@ -156,8 +156,8 @@ namespace bzv.Tests
 				Assert.False(timer.Enabled);
 				Assert.NotEqual(first.GetPixel(2, 2), ((Bitmap)preview.Image).GetPixel(2, 2));
 
-				App.Call(app.Options, "panel1_MouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 70, 20, 0));
-				App.Call(app.Options, "panel1_MouseUp", null, new MouseEventArgs(MouseButtons.Left, 1, 70, 20, 0));
+				App.Call(app.Options, "pbPreview_MouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 70, 20, 0));
+				App.Call(app.Options, "pbPreview_MouseUp", null, new MouseEventArgs(MouseButtons.Left, 1, 70, 20, 0));
 				double lx = 0, ly = 0;
 				app.Settings.GetLightSource(ref lx, ref ly);
 				Assert.Equal(3.09, lx, 2);
